@@ -1,4 +1,3 @@
-using ProcessHandler.Core.Definitions;
 using ProcessHandler.Core.Implementations.Front;
 using ProcessHandler.Core.Settings;
 using SAL.Schema;

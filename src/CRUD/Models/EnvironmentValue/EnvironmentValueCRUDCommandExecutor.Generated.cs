@@ -65,7 +65,7 @@ namespace CRUD.Models.EnvironmentValue {
             // Only Group, Name, Value, CreatedAt and UpdatedAt are copied from the command, so an
             // Id or any other field sent by the caller is dropped before insert. Fields that are
             // missing become nulls.
-            return Newtonsoft.Json.Linq.JObject.FromObject(new { Envelope = await repository.AddAsync(Newtonsoft.Json.Linq.JObject.FromObject(new {
+            return Newtonsoft.Json.Linq.JObject.FromObject(new { Model = await repository.AddAsync(Newtonsoft.Json.Linq.JObject.FromObject(new {
                 Group = command.Value<string>("Group"),
                 Name = command.Value<string>("Name"),
                 Value = command.Value<string>("Value"),
@@ -78,7 +78,7 @@ namespace CRUD.Models.EnvironmentValue {
             string[] c = command["ReturnProperties"]?.Select(x => x.Value<string>())?.ToArray();
             // Models is required. If it is absent, command["Models"] is null and Select throws. An
             // empty array passes an empty batch to AddListAsync.
-            return Newtonsoft.Json.Linq.JObject.FromObject(new { Collection = await repository.AddListAsync(command["Models"].Select(x => Newtonsoft.Json.Linq.JObject.FromObject(new {
+            return Newtonsoft.Json.Linq.JObject.FromObject(new { Models = await repository.AddListAsync(command["Models"].Select(x => Newtonsoft.Json.Linq.JObject.FromObject(new {
                 Group = x.Value<string>("Group"),
                 Name = x.Value<string>("Name"),
                 Value = x.Value<string>("Value"),
@@ -91,7 +91,7 @@ namespace CRUD.Models.EnvironmentValue {
             string[] c = command["ReturnProperties"]?.Select(x => x.Value<string>())?.ToArray();
             // A missing Id does not fail here: Value<long> on an absent key yields 0, so the
             // lookup is for Id 0.
-            return Newtonsoft.Json.Linq.JObject.FromObject(new { Envelope = await repository.GetAsync(command.Value<long>("Id"), c)});
+            return Newtonsoft.Json.Linq.JObject.FromObject(new { Model = await repository.GetAsync(command.Value<long>("Id"), c)});
         }
         public async Task<Newtonsoft.Json.Linq.JObject> GetAllAsync(Newtonsoft.Json.Linq.JObject command)
         {
@@ -101,12 +101,12 @@ namespace CRUD.Models.EnvironmentValue {
             var lookupResult = command.Value<Nullable<int>>("Limit") != null
               ? await repository.GetAllAsync(command.Value<int>("Limit"), c)
               : await repository.GetAllAsync(c);
-            return Newtonsoft.Json.Linq.JObject.FromObject(new { Collection = lookupResult});
+            return Newtonsoft.Json.Linq.JObject.FromObject(new { Models = lookupResult});
         }
         public async Task<Newtonsoft.Json.Linq.JObject> GetListAsync(Newtonsoft.Json.Linq.JObject command)
         {
             string[] c = command["ReturnProperties"]?.Select(x => x.Value<string>())?.ToArray();
-            return Newtonsoft.Json.Linq.JObject.FromObject(new { Collection = await repository.GetListAsync(command["Ids"].Select(x => x.Value<long>()).ToArray(), c)});
+            return Newtonsoft.Json.Linq.JObject.FromObject(new { Models = await repository.GetListAsync(command["Ids"].Select(x => x.Value<long>()).ToArray(), c)});
         }
         
         public async Task<Newtonsoft.Json.Linq.JObject> UpdateAsync(Newtonsoft.Json.Linq.JObject command)
@@ -114,7 +114,7 @@ namespace CRUD.Models.EnvironmentValue {
             string[] c = command["ReturnProperties"]?.Select(x => x.Value<string>())?.ToArray();
             // The whole Model object, Id included, is passed as the patch. The Id is also read
             // from it separately to address the row.
-            return Newtonsoft.Json.Linq.JObject.FromObject(new { Envelope = await repository.UpdateAsync((long)command["Model"].Value<long>("Id"), (Newtonsoft.Json.Linq.JObject)command["Model"], c)});
+            return Newtonsoft.Json.Linq.JObject.FromObject(new { Model = await repository.UpdateAsync((long)command["Model"].Value<long>("Id"), (Newtonsoft.Json.Linq.JObject)command["Model"], c)});
         }
         public async Task<Newtonsoft.Json.Linq.JObject> UpdateListAsync(Newtonsoft.Json.Linq.JObject command)
         {
@@ -123,7 +123,7 @@ namespace CRUD.Models.EnvironmentValue {
             // the same order as models, so ids[i] belongs to models[i].
             var models = command["Models"].Cast<Newtonsoft.Json.Linq.JObject>().ToArray();
             var ids = models.Select(x => x.Value<long>("Id")).ToArray();
-            return Newtonsoft.Json.Linq.JObject.FromObject(new { Collection = await repository.UpdateListAsync(ids, models, c)});
+            return Newtonsoft.Json.Linq.JObject.FromObject(new { Models = await repository.UpdateListAsync(ids, models, c)});
         }
         
         public async Task<Newtonsoft.Json.Linq.JObject> DeleteAsync(Newtonsoft.Json.Linq.JObject command)
@@ -152,28 +152,28 @@ namespace CRUD.Models.EnvironmentValue {
             // 0. For example, {"Offset":200} returns rows 201 to 300 of the match. TotalCount
             // comes from Item2 alongside the page in Item1.
             var queryResult = await repository.QueryFilterAsync(command["Filter"]?.ToObject<ConditionGroup>() ?? new ConditionGroup(), command["OrderBy"]?.ToObject<OrderBy>(), command.Value<Nullable<System.Int32>>("Limit") ?? 100, command.Value<Nullable<System.Int32>>("Offset") ?? 0, c);
-            return Newtonsoft.Json.Linq.JObject.FromObject(new { Collection = queryResult.Item1, TotalCount = queryResult.Item2});
+            return Newtonsoft.Json.Linq.JObject.FromObject(new { Models = queryResult.Item1, TotalCount = queryResult.Item2});
         }
         public async Task<Newtonsoft.Json.Linq.JObject> QueryFilterFirstAsync(Newtonsoft.Json.Linq.JObject command)
         {
             string[] c = command["ReturnProperties"]?.Select(x => x.Value<string>())?.ToArray();
             // Default is passed as false when it is absent. OrderBy decides which match counts as
             // first.
-            return Newtonsoft.Json.Linq.JObject.FromObject(new { Envelope = await repository.QueryFilterFirstAsync(command["Filter"]?.ToObject<ConditionGroup>() ?? new ConditionGroup(), command["OrderBy"]?.ToObject<OrderBy>(), command.Value<Nullable<System.Boolean>>("Default") ?? false, c)});
+            return Newtonsoft.Json.Linq.JObject.FromObject(new { Model = await repository.QueryFilterFirstAsync(command["Filter"]?.ToObject<ConditionGroup>() ?? new ConditionGroup(), command["OrderBy"]?.ToObject<OrderBy>(), command.Value<Nullable<System.Boolean>>("Default") ?? false, c)});
         }
         public async Task<Newtonsoft.Json.Linq.JObject> QueryFilterSingleAsync(Newtonsoft.Json.Linq.JObject command)
         {
             string[] c = command["ReturnProperties"]?.Select(x => x.Value<string>())?.ToArray();
             // This method takes no OrderBy, unlike the First variant. Default falls back to false
             // as it does there.
-            return Newtonsoft.Json.Linq.JObject.FromObject(new { Envelope = await repository.QueryFilterSingleAsync(command["Filter"]?.ToObject<ConditionGroup>() ?? new ConditionGroup(), command.Value<Nullable<System.Boolean>>("Default") ?? false, c)});
+            return Newtonsoft.Json.Linq.JObject.FromObject(new { Model = await repository.QueryFilterSingleAsync(command["Filter"]?.ToObject<ConditionGroup>() ?? new ConditionGroup(), command.Value<Nullable<System.Boolean>>("Default") ?? false, c)});
         }
         
         public async Task<Newtonsoft.Json.Linq.JObject> QuerySqlAsync(Newtonsoft.Json.Linq.JObject command)
         {
             string[] c = command["ReturnProperties"]?.Select(x => x.Value<string>())?.ToArray();
             // The Query string from the command goes to the repository as it is.
-            return Newtonsoft.Json.Linq.JObject.FromObject(new { Collection = await repository.QuerySqlAsync((string)command.Value<string>("Query"), c)});
+            return Newtonsoft.Json.Linq.JObject.FromObject(new { Models = await repository.QuerySqlAsync((string)command.Value<string>("Query"), c)});
         }
         public async Task<Newtonsoft.Json.Linq.JObject> ConfigAsync(Newtonsoft.Json.Linq.JObject command)
         {

@@ -6,14 +6,10 @@ using Npgsql;
 using SAL.Abstractions;
 using SAL.Schema;
 using CRUD.Core;
-using CRUD.Core.Extensions;
 using CRUD.Core.Implementations.Validation;
 using CRUD.Core.Syntax;
 using CRUD.Core.Syntax.Common;
 using CRUD.Core.Definitions;
-using CRUD.Models.ObneniaItem.Validators;
-using CRUD.Models.Shop;
-using CRUD.Models.Trait;
 namespace CRUD.Models.ObneniaItem
 {
 	/// <summary>

@@ -53,7 +53,7 @@ namespace CRUD.Models.ObneniaItem
         /// </summary>
         public async Task<JObject> AddAsync(JObject command) => JObject.FromObject(new
         {
-            Item = await repository.AddAsync(JObject.FromObject(new
+            Model = await repository.AddAsync(JObject.FromObject(new
             {
                 Name = command.Value<string>("Name"),
                 Comment = command.Value<string>("Comment"),
@@ -68,7 +68,7 @@ namespace CRUD.Models.ObneniaItem
         /// </summary>
         public async Task<JObject> AddListAsync(JObject command) => JObject.FromObject(new
         {
-            Items = await repository.AddListAsync(command["Models"].Select(x => JObject.FromObject(new
+            Models = await repository.AddListAsync(command["Models"].Select(x => JObject.FromObject(new
             {
                 Name = x.Value<string>("Name"),
                 Comment = x.Value<string>("Comment"),
@@ -79,7 +79,7 @@ namespace CRUD.Models.ObneniaItem
 
         public async Task<JObject> GetAsync(JObject command) => JObject.FromObject(new
         {
-            Item = await repository.GetAsync(command.Value<long>("Id"), command["ReturnProperties"]?.Select(x => x.Value<string>())?.ToArray()),
+            Model = await repository.GetAsync(command.Value<long>("Id"), command["ReturnProperties"]?.Select(x => x.Value<string>())?.ToArray()),
             
         });
 
@@ -88,14 +88,14 @@ namespace CRUD.Models.ObneniaItem
         /// </summary>
         public async Task<JObject> GetAllAsync(JObject command) => JObject.FromObject(new
         {
-            Items = command.Value<int?>("Limit") is int limit
+            Models = command.Value<int?>("Limit") is int limit
                     ? await repository.GetAllAsync(limit, command["ReturnProperties"]?.Select(x => x.Value<string>())?.ToArray())
                     : await repository.GetAllAsync(command["ReturnProperties"]?.Select(x => x.Value<string>())?.ToArray())
         });
 
         public async Task<JObject> GetListAsync(JObject command) => JObject.FromObject(new
         {
-            Items = await repository.GetListAsync(command["Ids"].Select(x => x.Value<long>()).ToArray(), command["ReturnProperties"]?.Select(x => x.Value<string>())?.ToArray())
+            Models = await repository.GetListAsync(command["Ids"].Select(x => x.Value<long>()).ToArray(), command["ReturnProperties"]?.Select(x => x.Value<string>())?.ToArray())
         });
 
         /// <summary>
@@ -104,7 +104,7 @@ namespace CRUD.Models.ObneniaItem
         /// </summary>
         public async Task<JObject> UpdateAsync(JObject command) => JObject.FromObject(new
         {
-            Item = await repository.UpdateAsync(command["Model"].Value<long>("Id"), (JObject)command["Model"], command["ReturnProperties"]?.Select(x => x.Value<string>())?.ToArray())
+            Model = await repository.UpdateAsync(command["Model"].Value<long>("Id"), (JObject)command["Model"], command["ReturnProperties"]?.Select(x => x.Value<string>())?.ToArray())
         });
 
         /// <summary>
@@ -117,7 +117,7 @@ namespace CRUD.Models.ObneniaItem
 
             return JObject.FromObject(new
             {
-                Items = await repository.UpdateListAsync(
+                Models = await repository.UpdateListAsync(
                     models.Select(x => x.Value<long>("Id")).ToArray(),    
                     models, 
                     command["ReturnProperties"]?.Select(x => x.Value<string>())?.ToArray())
@@ -161,8 +161,8 @@ namespace CRUD.Models.ObneniaItem
                                     command["ReturnProperties"]?.Select(x => x.Value<string>())?.ToArray());
 
             // TotalCount is the count the repository reports next to the page, so it can be larger
-            // than Items.
-            return JObject.FromObject(new { Items = response.Item1, TotalCount =  response.Item2 });
+            // than Models.
+            return JObject.FromObject(new { Models = response.Item1, TotalCount =  response.Item2 });
         }
 
         /// <summary>
@@ -170,7 +170,7 @@ namespace CRUD.Models.ObneniaItem
         /// </summary>
         public async Task<JObject> QueryFilterFirstAsync(JObject command) => JObject.FromObject(new
         {
-            Item = await repository.QueryFilterFirstAsync(
+            Model = await repository.QueryFilterFirstAsync(
                                     command["Filter"]?.ToObject<ConditionGroup>() ?? new ConditionGroup(),
                                     command["OrderBy"]?.ToObject<OrderBy>(),
                                     command.Value<bool?>("Default") ?? false,
@@ -179,7 +179,7 @@ namespace CRUD.Models.ObneniaItem
 
         public async Task<JObject> QueryFilterSingleAsync(JObject command) => JObject.FromObject(new
         {
-            Item = await repository.QueryFilterSingleAsync(
+            Model = await repository.QueryFilterSingleAsync(
                                     command["Filter"]?.ToObject<ConditionGroup>() ?? new ConditionGroup(),
                                     command.Value<bool?>("Default") ?? false,
                                     command["ReturnProperties"]?.Select(x => x.Value<string>())?.ToArray())
@@ -190,7 +190,7 @@ namespace CRUD.Models.ObneniaItem
                                     command.Value<string>("Query"),
                                     command["ReturnProperties"]?.Select(x => x.Value<string>())?.ToArray());
             
-            return JObject.FromObject(new { Items = response});
+            return JObject.FromObject(new { Models = response});
 
         }
 

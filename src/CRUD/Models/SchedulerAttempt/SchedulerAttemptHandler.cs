@@ -1,8 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using CRUD.Core.Definitions;
-using CRUD.Core.Definitions.Models;
-using CRUD.Core.Implementations.Exceptions;
 using CRUD.Core.Implementations.Validation;
 using CRUD.Core.Syntax.Common;
 using SAL.Abstractions;

@@ -1,10 +1,8 @@
 using Newtonsoft.Json.Linq;
 using CRUD.Core.Definitions;
 using CRUD.Core.Implementations;
-using CRUD.Core.Syntax.Commands;
 using CRUD.Core.Implementations.Conditions;
 using SAL.Abstractions;
-using CRUD.Core.Implementations.Base.JSON;
 
 namespace CRUD.Models.SchedulerJob
 {

@@ -1,10 +1,8 @@
 using CRUD.Core.Definitions;
 using CRUD.Core.Implementations.Validation;
-using CRUD.Core.Syntax.Commands;
 using Newtonsoft.Json.Linq;
 using SAL.Abstractions;
 using SAL.Schema;
-using SAL.Common;
 
 namespace CRUD.Models.SchedulerJob
 {

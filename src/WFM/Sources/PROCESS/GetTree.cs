@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using WFM.Common.Definitions.Execute;
 using WFM.Common.Definitions.Stages;
 using WFM.Common.Definitions.Stages.Definitions;
 using WFM.Common.Definitions.Process;
@@ -9,7 +8,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using WFM.Common.Models;
 using WFM.Sources.MODEL;
-using SAL.Linq.Implementations;
 
 namespace WFM.Sources.PROCESS
 {

@@ -62,8 +62,8 @@ namespace WFM.Sources.PROCESS {
                 stage.NullHandling = true;
                 return new {
                     Name = InitObject.Name,
-                    Note = InitObject.Note,
-                    DateCreated = DateTime.UtcNow
+                    Comment = InitObject.Note,
+                    CreatedAt = DateTime.UtcNow
                 };
             };
 

@@ -1,9 +1,6 @@
 using Newtonsoft.Json.Linq;
-using WFM.Common.Attributes;
 using WFM.Common.Definitions.Process;
-using WFM.Common.Definitions.Resources;
 using WFM.Common.Definitions.Stages.Definitions;
-using WFM.Common.Definitions.SubProcess;
 
 namespace WFM.Sources.PROCESS
 {

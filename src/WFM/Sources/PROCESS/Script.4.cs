@@ -2,7 +2,6 @@ using Newtonsoft.Json.Linq;
 using WFM.Common.Definitions.Process;
 using WFM.Common.Definitions.Stages.Definitions;
 using WFM.Script.Helpers;
-using WFM.Script.ORM;
 
 namespace WFM.Sources.PROCESS;
 

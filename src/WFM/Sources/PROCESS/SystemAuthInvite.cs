@@ -1,10 +1,7 @@
 using Newtonsoft.Json.Linq;
 using System;
-using WFM.Common.Attributes;
 using WFM.Common.Definitions.Process;
-using WFM.Common.Definitions.Resources;
 using WFM.Common.Definitions.Stages.Definitions;
-using WFM.Common.Definitions.SubProcess;
 
 namespace WFM.Sources.PROCESS
 {

@@ -6,7 +6,6 @@ using SAL.Flow;
 using SAL.Flow.Implementations;
 using WFM.Common.Definitions.Process;
 using WFM.Common.Definitions.Stages.Definitions;
-using WFM.Common.Exceptions;
 using WFM.Sources.MODEL;
 
 namespace WFM.Sources.PROCESS
