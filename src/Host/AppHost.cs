@@ -12,6 +12,8 @@ using CRUD.Models.SchedulerAttempt;
 using CRUD.Models.SchedulerJob;
 using CRUD.Models.SchedulerRun;
 using Newtonsoft.Json;
+using Platform;
+using ProcessHandler.Core.Implementations.Front;
 using Newtonsoft.Json.Linq;
 using SAL.Abstractions;
 using WFM.Engine;
@@ -39,18 +41,23 @@ namespace Backend
         public static AppHost Build(string settingsPath = null)
         {
             var settings = JObject.Parse(File.ReadAllText(settingsPath ?? Path.Combine(AppContext.BaseDirectory, "appsettings.json")));
-            string Connection(ModelConfig config) => (string)settings["ConnectionStrings"][config.Database ?? "default"];
 
             var manager = new CRUDServiceManager();
-            manager.Register("BenchRecord", new BenchRecordCRUDCommandExecutor(new BenchRecordRepository(Connection(BenchRecordConfig.Value))));
-            manager.Register("CmdTesterCase", new CmdTesterCaseCRUDCommandExecutor(new CmdTesterCaseRepository(Connection(CmdTesterCaseConfig.Value))));
-            manager.Register("EnvironmentValue", new EnvironmentValueCRUDCommandExecutor(new EnvironmentValueRepository(Connection(EnvironmentValueConfig.Value))));
-            manager.Register("MailLog", new MailLogCRUDCommandExecutor(new MailLogRepository(Connection(MailLogConfig.Value))));
-            manager.Register("MailTemplate", new MailTemplateCRUDCommandExecutor(new MailTemplateRepository(Connection(MailTemplateConfig.Value))));
-            manager.Register("ObneniaItem", new ObneniaItemCRUDCommandExecutor(new ObneniaItemRepository(Connection(ObneniaItemConfig.Value))));
-            manager.Register("SchedulerAttempt", new SchedulerAttemptCRUDCommandExecutor(new SchedulerAttemptRepository(Connection(SchedulerAttemptConfig.Value))));
-            manager.Register("SchedulerJob", new SchedulerJobCRUDCommandExecutor(new SchedulerJobRepository(Connection(SchedulerJobConfig.Value))));
-            manager.Register("SchedulerRun", new SchedulerRunCRUDCommandExecutor(new SchedulerRunRepository(Connection(SchedulerRunConfig.Value))));
+            var models = new List<ModelConfig>();
+            void Model(ModelConfig config, Func<string, ICRUDCommandExecutor> executor)
+            {
+                models.Add(config);
+                manager.Register(config.Name, executor((string)settings["ConnectionStrings"][config.Database ?? "default"]));
+            }
+            Model(BenchRecordConfig.Value, c => new BenchRecordCRUDCommandExecutor(new BenchRecordRepository(c)));
+            Model(CmdTesterCaseConfig.Value, c => new CmdTesterCaseCRUDCommandExecutor(new CmdTesterCaseRepository(c)));
+            Model(EnvironmentValueConfig.Value, c => new EnvironmentValueCRUDCommandExecutor(new EnvironmentValueRepository(c)));
+            Model(MailLogConfig.Value, c => new MailLogCRUDCommandExecutor(new MailLogRepository(c)));
+            Model(MailTemplateConfig.Value, c => new MailTemplateCRUDCommandExecutor(new MailTemplateRepository(c)));
+            Model(ObneniaItemConfig.Value, c => new ObneniaItemCRUDCommandExecutor(new ObneniaItemRepository(c)));
+            Model(SchedulerAttemptConfig.Value, c => new SchedulerAttemptCRUDCommandExecutor(new SchedulerAttemptRepository(c)));
+            Model(SchedulerJobConfig.Value, c => new SchedulerJobCRUDCommandExecutor(new SchedulerJobRepository(c)));
+            Model(SchedulerRunConfig.Value, c => new SchedulerRunCRUDCommandExecutor(new SchedulerRunRepository(c)));
 
             var builder = new ContainerBuilder();
             builder.RegisterInstance(manager).As<ICRUDServiceManager>();
@@ -60,11 +67,14 @@ namespace Backend
             // program's lifetime under each of its command names.
             foreach (var type in CommandBus.Handlers.Values.Distinct())
             {
-                var registration = builder.RegisterType(type).SingleInstance();
+                var registration = builder.RegisterType(type).AsSelf().SingleInstance();
                 foreach (var name in CommandBus.Handlers.Where(h => h.Value == type).Select(h => h.Key))
                     registration.Keyed<IRawCommandHandler>(name);
             }
-            return new AppHost(builder.Build());
+            var container = builder.Build();
+            // The platform registries the processes read: front commands, models, artifacts.
+            Registries.Load(manager, CommandBus.Handlers.Values.Where(typeof(BaseFrontHandlerExecute).IsAssignableFrom).Select(t => ((BaseFrontHandlerExecute)container.Resolve(t)).Config), models);
+            return new AppHost(container);
         }
 
         public Task<JObject> CommandAsync(string commandName, JObject data)

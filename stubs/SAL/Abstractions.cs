@@ -11,9 +11,10 @@ namespace SAL.Abstractions
     public enum Exposure { API, Both, Internal, External, Local }
 
     /// <summary>
-    /// Binds a handler class to the command name the bus finds it by.
+    /// Binds a handler class to the command name the bus finds it by; a stand-in service may serve
+    /// several names.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Class)]
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class CommandAttribute : Attribute
     {
         public string Name { get; }

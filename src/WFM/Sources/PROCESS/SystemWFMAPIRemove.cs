@@ -172,7 +172,7 @@ namespace WFM.Sources.PROCESS
 
             stage.GetData = stage => new
             {
-                Ids = Context.FrontHandler["Id"]
+                Id = Context.FrontHandler["Id"]
             };
 
             stage.GetNextStage = () =>
