@@ -84,7 +84,7 @@ namespace WFM.Sources.PROCESS
 								Name = "System.Auth.Invitations.Cleanup",
 								Data = new
 								{
-									RetentionDays = 30
+									OlderThanDays = 30
 								}
 							},
 							Trigger = new
