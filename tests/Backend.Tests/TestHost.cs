@@ -45,5 +45,5 @@ public abstract class TestHost : IDisposable
         command.ExecuteNonQuery();
     }
 
-    public void Dispose() => Host.Dispose();
+    public virtual void Dispose() => Host.Dispose();
 }
