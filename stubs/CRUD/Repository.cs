@@ -34,8 +34,7 @@ namespace CRUD.Core.Implementations
         }
 
         protected readonly ModelConfig Config;
-        private Column[] _columns;
-        private Column _key;
+        private (Column[] All, Column Key)? _mapping;
 
         protected BaseCRUDDapperSimpleRepository(ModelConfig config)
         {
@@ -53,28 +52,30 @@ namespace CRUD.Core.Implementations
 
         private string Table => string.Join(".", Config.Table.Split('.').Select(Quote));
 
-        private Column[] Columns
-        {
-            get
-            {
-                if (_columns != null) return _columns;
-                using var context = CreateContext();
-                var entityType = context.Model.FindEntityType(typeof(TEntity));
-                var columns = entityType.GetProperties().Select(p =>
-                {
-                    var mapping = p.GetRelationalTypeMapping();
-                    var converter = mapping.Converter;
-                    return new Column(p.PropertyInfo, p.GetColumnName(),
-                        converter == null ? v => v : converter.ConvertToProvider,
-                        converter == null ? v => v : converter.ConvertFromProvider,
-                        mapping.StoreType);
-                }).ToArray();
-                _key = columns.Single(c => c.Property.Name == entityType.FindPrimaryKey().Properties[0].Name);
-                return _columns = columns;
-            }
-        }
+        /// <summary>
+        /// The entity's mapped columns and its key column, read once from the EF model.
+        /// </summary>
+        private (Column[] All, Column Key) Mapping => _mapping ??= Map();
 
-        private Column Key => Columns.Length > 0 ? _key : null;
+        private Column[] Columns => Mapping.All;
+
+        private Column Key => Mapping.Key;
+
+        private (Column[], Column) Map()
+        {
+            using var context = CreateContext();
+            var entityType = context.Model.FindEntityType(typeof(TEntity));
+            var columns = entityType.GetProperties().Select(p =>
+            {
+                var mapping = p.GetRelationalTypeMapping();
+                var converter = mapping.Converter;
+                return new Column(p.PropertyInfo, p.GetColumnName(),
+                    converter == null ? v => v : converter.ConvertToProvider,
+                    converter == null ? v => v : converter.ConvertFromProvider,
+                    mapping.StoreType);
+            }).ToArray();
+            return (columns, columns.Single(c => c.Property.Name == entityType.FindPrimaryKey().Properties[0].Name));
+        }
 
         private Column ColumnOf(string field)
         {

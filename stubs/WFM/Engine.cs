@@ -80,7 +80,6 @@ namespace WFM.Engine
                 var stage = (BaseDefinition)type.GetMethod("Start").Invoke(process, null);
                 while (stage is not EndDefinition)
                 {
-                    Func<Func<BaseDefinition>> next = stage.GetNextStage;
                     if (stage is CRUDDefinition or CommandDefinition or SubDefinition)
                     {
                         JToken result;
@@ -100,7 +99,7 @@ namespace WFM.Engine
                         }
                         process.SetResult(new StageResult { Result = result });
                     }
-                    stage = stage.GetNextStageAsync != null ? (await stage.GetNextStageAsync())() : next()();
+                    stage = stage.GetNextStageAsync != null ? (await stage.GetNextStageAsync())() : stage.GetNextStage()();
                 }
                 return (ProcessOutcome)((EndDefinition)stage).GetData(stage);
             }

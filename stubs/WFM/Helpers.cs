@@ -2,6 +2,7 @@
 // through MailKit, and the container-management call.
 using CRUD.Core.Implementations.Conditions;
 using MailKit.Net.Smtp;
+using System.Net.Sockets;
 using MailKit.Security;
 using MimeKit;
 using Newtonsoft.Json.Linq;
@@ -68,33 +69,26 @@ namespace WFM.Script.Helpers
         /// </summary>
         public static async Task<string> SendAsync(JObject settings, string to, string subject, string html, string text)
         {
-            var message = new MimeMessage();
-            message.From.Add(MailboxAddress.Parse((string)settings["From"]));
-            message.To.Add(MailboxAddress.Parse(to));
-            message.Subject = subject;
-            message.Body = new BodyBuilder { HtmlBody = html, TextBody = text }.ToMessageBody();
+            try
+            {
+                var message = new MimeMessage();
+                message.From.Add(MailboxAddress.Parse((string)settings["From"]));
+                message.To.Add(MailboxAddress.Parse(to));
+                message.Subject = subject;
+                message.Body = new BodyBuilder { HtmlBody = html, TextBody = text }.ToMessageBody();
 
-            using var client = new SmtpClient();
-            try
-            {
+                using var client = new SmtpClient();
                 await client.ConnectAsync((string)settings["Host"], int.Parse((string)settings["Port"] ?? "25"), SecureSocketOptions.Auto);
-            }
-            catch (Exception ex)
-            {
-                throw new Exception("SmtpConnectFailed: " + ex.Message, ex);
-            }
-            try
-            {
                 if (!string.IsNullOrEmpty((string)settings["User"]))
                     await client.AuthenticateAsync((string)settings["User"], (string)settings["Password"]);
                 await client.SendAsync(message);
                 await client.DisconnectAsync(true);
+                return message.MessageId;
             }
             catch (Exception ex)
             {
-                throw new Exception("SmtpSendFailed: " + ex.Message, ex);
+                throw new Exception((ex is SocketException ? "SmtpConnectFailed" : "SmtpSendFailed") + ": " + ex.Message, ex);
             }
-            return message.MessageId;
         }
     }
 
