@@ -49,6 +49,7 @@ namespace Platform
         {
             if (Nullable.GetUnderlyingType(type) is Type inner) return TypeName(inner) + "?";
             if (type.IsArray) return TypeName(type.GetElementType()) + "[]";
+            if (type.IsGenericType) return type.Name[..type.Name.IndexOf('`')] + "<" + string.Join(", ", type.GetGenericArguments().Select(TypeName)) + ">";
             return Aliases.TryGetValue(type, out var alias) ? alias : type.Name;
         }
     }
