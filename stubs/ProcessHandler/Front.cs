@@ -40,9 +40,9 @@ namespace ProcessHandler.Core.Implementations.Front
         /// </summary>
         public async Task<JObject> Handle(string commandName, JObject command, SALContext context)
         {
-            var missing = (Config.CommandDto ?? []).Where(p => p.IsRequired && (command[p.Name] == null || command[p.Name].Type == JTokenType.Null)).Select(p => p.Name).ToArray();
-            if (missing.Length > 0)
-                throw new SALCommandException("ValidationError", "Не заданы обязательные поля: " + string.Join(", ", missing));
+            var errors = JsonCheck.Check(Config.CommandDto, command);
+            if (errors.Count > 0)
+                throw new SALCommandException("ValidationError", string.Join("; ", errors));
 
             var outcome = await _scope.Resolve<ProcessEngine>().RunAsync(Config.ProcessName, command, new JObject());
             if (!outcome.Success)
