@@ -31,6 +31,7 @@ public class ApiTests : TestHost
     [Fact]
     public async Task Upsert_adds_the_method_and_syncs_catalog_and_roles()
     {
+        Ok(await Artifact("ROLE", "R3", new { Allow = new[] { "System.Mail.*" } }));
         var first = await Upsert();
         var id = (long)first["frontHandler"]["Id"];
         Assert.Equal(["R1"], first["newRoles"].Select(r => (string)r));
@@ -80,6 +81,7 @@ public class ApiTests : TestHost
         Assert.Equal("R1", (string)related["Roles"].Single()["Name"]);
         Assert.Equal("SysCat", (string)related["Catalogs"].Single()["Name"]);
         Assert.Equal("POST /command/System.Mail.Send", (string)related["FrontHandler"]["Method"]);
+        Assert.Equal("To", (string)related["FrontHandler"]["Payload"]["data"].Single()["Name"]);
     }
 
     [Fact]

@@ -29,6 +29,9 @@ public class MailTests : TestHost
         Assert.Equal(1, (long)Ok(await Command("System.Mail.Templates.Seed", new { Overwrite = true }))["Updated"]);
         var template = Ok(await Command("MailTemplates.QueryFilterSingle", new { Filter = Filter("Equal", "Name", "auth.invite") }))["Model"];
         Assert.Contains("{{Url}}", (string)template["Html"]);
+
+        using var context = new CRUD.Models.MailTemplate.MailTemplateRepository(ConnectionString("default")).CreateContext();
+        Assert.Single(context.Set<CRUD.Models.MailTemplate.MailTemplateEntity>().Where(t => t.Name == "auth.invite"));
     }
 
     [Fact]

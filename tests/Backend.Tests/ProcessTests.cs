@@ -70,7 +70,7 @@ public class ProcessTests : TestHost
         Assert.Equal("ValidationError", Code(await Process("Obnenia.Items.Add", new { Note = "no name" })));
 
         Ok(await Command("ObneniaItems.AddList", new { Models = Enumerable.Range(0, 25).Select(i => new { Name = "n" + i }) }));
-        Assert.Equal(20, (int)Ok(await Process("Obnenia.Items.Count"))["Items"]);
+        Assert.Equal(26, (int)Ok(await Process("Obnenia.Items.Count"))["Items"]);
     }
 
     [Fact]

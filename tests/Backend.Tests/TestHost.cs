@@ -37,9 +37,11 @@ public abstract class TestHost : IDisposable
     /// </summary>
     protected static string Code(JObject answer) => (string)answer["error"]?["code"] ?? throw new Xunit.Sdk.XunitException("expected an error, got " + answer);
 
+    protected static string ConnectionString(string database) => (string)Settings["ConnectionStrings"][database];
+
     protected static void Sql(string database, string sql)
     {
-        using var connection = new NpgsqlConnection((string)Settings["ConnectionStrings"][database]);
+        using var connection = new NpgsqlConnection(ConnectionString(database));
         connection.Open();
         using var command = new NpgsqlCommand(sql, connection);
         command.ExecuteNonQuery();

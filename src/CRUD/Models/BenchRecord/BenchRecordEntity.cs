@@ -27,7 +27,7 @@ namespace CRUD.Models.BenchRecord
     {
         public void Configure(EntityTypeBuilder<BenchRecordEntity> builder)
         {
-            builder.ToTable("system.bench_record");
+            builder.ToTable("bench_record", "system");
 
             builder.HasKey(x => x.Id);
 

@@ -53,7 +53,7 @@ namespace CRUD.Models.CmdTesterCase
     {
         public void Configure(EntityTypeBuilder<CmdTesterCaseEntity> builder)
         {
-            builder.ToTable("system.cmd_tester_case");
+            builder.ToTable("cmd_tester_case", "system");
             builder.HasKey(x => x.Id);
             builder.Property(x => x.Id).HasColumnName("id");
             // One case per command and name; a second one fails at the database.

@@ -44,7 +44,7 @@ namespace CRUD.Models.EnvironmentValue {
     public class EnvironmentValueEntityConfiguration : IEntityTypeConfiguration<EnvironmentValueEntity> {
         public void Configure(EntityTypeBuilder<EnvironmentValueEntity> builder)
         {
-            builder.ToTable("system.environment_value");
+            builder.ToTable("environment_value", "system");
             builder.HasKey(x => x.Id);
             builder.Property(x => x.Id).HasColumnName("id");
             // Times are brought to UTC when written and when read.

@@ -12,8 +12,8 @@ using Npgsql;
 namespace CRUD.Models.MailLog;
 
 /// <summary>
-/// Table must match the name passed to ToTable in MailLogEntityConfiguration, or the two access
-/// paths would use different tables.
+/// Table must match the schema and name passed to ToTable in MailLogEntityConfiguration, or the two
+/// access paths would use different tables.
 /// </summary>
 public static class MailLogConfig
 {
@@ -61,7 +61,7 @@ public class MailLogEntityConfiguration : IEntityTypeConfiguration<MailLogEntity
 {
 	public void Configure(Microsoft.EntityFrameworkCore.Metadata.Builders.EntityTypeBuilder<MailLogEntity> builder)
 	{
-		builder.ToTable("system.mail_log");
+		builder.ToTable("mail_log", "system");
 		builder.HasKey(x => x.Id);
 		builder.Property(x => x.Id).HasColumnName("id");
 		// Values are converted to UTC both when written and when read, so callers always see UTC

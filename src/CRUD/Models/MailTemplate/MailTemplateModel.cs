@@ -92,9 +92,9 @@ public class MailTemplateEntityConfiguration : IEntityTypeConfiguration<MailTemp
 {
         public void Configure(EntityTypeBuilder<MailTemplateEntity> builder)
         {
-                // This name must agree with Table in MailTemplateConfig, since both the Dapper
-                // path and EF address the same table.
-                builder.ToTable("system.mail_template");
+                // This schema and name must agree with Table in MailTemplateConfig, since both the
+                // Dapper path and EF address the same table.
+                builder.ToTable("mail_template", "system");
                 builder.HasKey(x => x.Id);
                 builder.Property(x => x.Id)
                    .HasColumnName("id");

@@ -25,16 +25,16 @@ namespace WFM.Sources.HELPER
         }
         
         /// <summary>
-        /// Each null part falls back to the same part of the current UTC time, read separately for
-        /// each part, so the parts can span a tick boundary. The kind defaults to Utc. An invalid
-        /// mix such as month 2 with day 30 throws from the DateTime constructor.
+        /// Each null part falls back to the same part of the current UTC time, read once for all
+        /// parts. The kind defaults to Utc. An invalid mix such as month 2 with day 30 throws from
+        /// the DateTime constructor.
         /// </summary>
         public static DateTime Create(int?year,int?month, int?day, int?hour, int?minute, int?second, int?millisecond, DateTimeKind?kind)
         {
 
-
+            var now = DateTime.UtcNow;
             return
-                new DateTime(year ?? DateTime.UtcNow.Year, month ?? DateTime.UtcNow.Month,  day ?? DateTime.UtcNow.Day,  hour ?? DateTime.UtcNow.Hour,  minute ?? DateTime.UtcNow.Minute,  second ?? DateTime.UtcNow.Second,  millisecond ?? DateTime.UtcNow.Millisecond,   kind ?? DateTimeKind.Utc);
+                new DateTime(year ?? now.Year, month ?? now.Month,  day ?? now.Day,  hour ?? now.Hour,  minute ?? now.Minute,  second ?? now.Second,  millisecond ?? now.Millisecond,   kind ?? DateTimeKind.Utc);
         }
     }
 }

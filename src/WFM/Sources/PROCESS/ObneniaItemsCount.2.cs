@@ -49,13 +49,12 @@ namespace WFM.Sources.PROCESS
         {
             var stage = new CRUDDefinition("Читаем записи", "ObneniaItem", "GetAll");
 
-            // Caps the GetAll read at 20 records; raising this also raises the largest count this
-            // process can report.
-            stage.GetData = (e) => { return new { Limit = 20 }; };
+            // No Limit, so GetAll reads every stored record.
+            stage.GetData = (e) => { return new { }; };
             stage.GetNextStage = () =>
             {
-                // Count only reflects the records in the returned "Models" array, so with Limit 20
-                // it is at most 20, not the total stored; a missing "Models" key throws here.
+                // Count is the length of the returned "Models" array, every stored record; a
+                // missing "Models" key throws here.
                 Context.Count = ((JArray)this.Result["Models"]).Count;
                 return Success;
             };

@@ -140,7 +140,8 @@ namespace WFM.Sources.PROCESS
 				GetNextStage = () =>
 				{
 					// Built last, after all lookups. For MethodName "A.B" the method becomes "POST
-					// /command/A.B", sent through /api/command with waiting false.
+					// /command/A.B", sent through /api/command with waiting false and the command's
+					// DTO as its data.
 					Context.FrontHandler = JObject.FromObject(new
 					{
 						Method = $"POST /command/{InitObject.MethodName}",
@@ -149,7 +150,7 @@ namespace WFM.Sources.PROCESS
 						Payload = new
 						{
 							command = InitObject.MethodName,
-							data = Context.FrontHandler,
+							data = Context.CommandDTO,
 							waiting = false
 						},
 						Encryption = new

@@ -382,9 +382,10 @@ namespace WFM.Sources.PROCESS
                         .Contains(Context.CurrentRole);
 
                     // Nothing is written when the role's current state already matches the
-                    // request, so roles that need no change are left out of NewRoles, RemoveRoles
-                    // and Drafts.
-                    if (present == needed)
+                    // request, or when an unwanted role holds the method only through a wildcard,
+                    // which is not removed; such roles are left out of NewRoles, RemoveRoles and
+                    // Drafts.
+                    if (needed ? present : !hasExact)
                     {
                         return RoleNext;
                     }
@@ -396,9 +397,7 @@ namespace WFM.Sources.PROCESS
                     }
                     else
                     {
-                        // Only exact entries are removed; a wildcard entry stays. A role covered
-                        // by a wildcard but not selected is therefore rewritten without real
-                        // change and is still reported in RemoveRoles and Drafts.
+                        // Only exact entries are removed; a wildcard entry stays.
                         foreach (var item in allow.Where(item => (string)item == InitObject.MethodName).ToList())
                         {
                             item.Remove();
