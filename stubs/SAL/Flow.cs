@@ -1,12 +1,12 @@
-// Stand-in for the SAL flow wrappers (SAL.Flow): one value boxed as {"Value": ...} for commands and
-// results.
+// Stand-in for the SAL flow wrappers (SAL.Flow): one value boxed as {"Value": ...}, a ValueBox for
+// a command and a ValueResult for a process result.
 namespace SAL.Flow
 {
-    public class bx<T>
+    public class ValueBox<T>
     {
         public T Value { get; set; }
 
-        public bx(T value)
+        public ValueBox(T value)
         {
             Value = value;
         }
@@ -15,11 +15,11 @@ namespace SAL.Flow
 
 namespace SAL.Flow.Implementations
 {
-    public class cm<T>
+    public class ValueResult<T>
     {
         public T Value { get; set; }
 
-        public cm(T value)
+        public ValueResult(T value)
         {
             Value = value;
         }

@@ -31,12 +31,12 @@ namespace WFM.Sources.PROCESS
 
         public EndDefinition Success() => new EndDefinition("Success")
         {
-            GetData = (stage) => SuccessResult(new cm<string>(Context.InitObjectStructure!))
+            GetData = (stage) => SuccessResult(new ValueResult<string>(Context.InitObjectStructure!))
         };
 
         public CommandDefinition CommandDTOGet() => new CommandDefinition("CommandDTOGet", "WFM.Back.ProcessAssembly.GetDTO")
         {
-            GetData = (stage) => new bx<string>(InitObject.ProcessTypeName),
+            GetData = (stage) => new ValueBox<string>(InitObject.ProcessTypeName),
             GetNextStage = () =>
             {
                 // The command result must hold CommandDTO as an array; the cast throws otherwise.
