@@ -94,8 +94,8 @@ namespace CRUD.Models.MailLog
         /// </summary>
         public async Task<JObject> GetAllAsync(JObject command)
             => JObject.FromObject(new {
-                Models = command.Value<int?>("Limit") is int GetAllAsync_LimitValue
-                ? await repository.GetAllAsync(GetAllAsync_LimitValue, command["ReturnProperties"]?.Select(x => x.Value<string>())?.ToArray())
+                Models = command.Value<int?>("Limit") is int limit
+                ? await repository.GetAllAsync(limit, command["ReturnProperties"]?.Select(x => x.Value<string>())?.ToArray())
                 : await repository.GetAllAsync(command["ReturnProperties"]?.Select(x => x.Value<string>())?.ToArray()) });
 
         /// <summary>
@@ -111,9 +111,9 @@ namespace CRUD.Models.MailLog
             // Model must be a JSON object carrying a numeric Id; the Id selects the row and the
             // same object supplies the new values. A missing Model throws before the repository is
             // called.
-            var Model = (JObject)command["Model"];
+            var model = (JObject)command["Model"];
             return JObject.FromObject(new {
-                Model = await repository.UpdateAsync(Model.Value<long>("Id"), Model, command["ReturnProperties"]?.Select(x => x.Value<string>())?.ToArray())
+                Model = await repository.UpdateAsync(model.Value<long>("Id"), model, command["ReturnProperties"]?.Select(x => x.Value<string>())?.ToArray())
             });
         }
 
@@ -122,9 +122,9 @@ namespace CRUD.Models.MailLog
             // Every element of Models must be a JSON object, or the cast throws. Ids are taken
             // from the elements in order, so the Id array and the model array stay index-aligned
             // for the repository.
-            var Models = command["Models"].Cast<JObject>().ToArray();
+            var models = command["Models"].Cast<JObject>().ToArray();
             return JObject.FromObject(new {
-                Models = await repository.UpdateListAsync(Models.Select(x => x.Value<long>("Id")).ToArray(), Models, command["ReturnProperties"]?.Select(x => x.Value<string>())?.ToArray()) });
+                Models = await repository.UpdateListAsync(models.Select(x => x.Value<long>("Id")).ToArray(), models, command["ReturnProperties"]?.Select(x => x.Value<string>())?.ToArray()) });
         }
         public async Task<JObject> DeleteAsync(JObject command)
         {

@@ -28,8 +28,8 @@ public class MailTemplateQueryFilterSingleCommandHandler : BaseModelValidation, 
 		ValidateCommand("QueryFilterSingle", command);
 		// A missing "MailTemplate" service raises ModelNotLoaded rather than returning an empty
 		// result.
-		var manager = _manager.GetService("MailTemplate") ?? throw new SALCommandException("ModelNotLoaded", "CRUD-модель 'MailTemplate' не загружена в рантайме");
-		return await manager.ExecuteAsync("QueryFilterSingle", command);
+		var service = _manager.GetService("MailTemplate") ?? throw new SALCommandException("ModelNotLoaded", "CRUD-модель 'MailTemplate' не загружена в рантайме");
+		return await service.ExecuteAsync("QueryFilterSingle", command);
 	}
 
 	public PropertyConfig[] GetCommandSchema(string commandName) => CommandSchemas.Of(_config, "QueryFilterSingle");
@@ -48,8 +48,8 @@ public class MailTemplateUpdateCommandHandler : BaseModelValidation, IRawCommand
 	public async Task<JObject> Handle(string commandName, JObject command, SALContext context)
 	{
 		ValidateCommand("Update", command);
-		var manager = _manager.GetService("MailTemplate") ?? throw new SALCommandException("ModelNotLoaded", "CRUD-модель 'MailTemplate' не загружена в рантайме");
-		return await manager.ExecuteAsync("Update", command);
+		var service = _manager.GetService("MailTemplate") ?? throw new SALCommandException("ModelNotLoaded", "CRUD-модель 'MailTemplate' не загружена в рантайме");
+		return await service.ExecuteAsync("Update", command);
 	}
 
 	/// <summary>
@@ -69,8 +69,8 @@ public class MailTemplateDeleteCommandHandler : BaseModelValidation, IRawCommand
 	public async Task<JObject> Handle(string commandName, JObject command, SALContext context)
 	{
 		ValidateCommand("Delete", command);
-		var manager = _manager.GetService("MailTemplate") ?? throw new SALCommandException("ModelNotLoaded", "CRUD-модель 'MailTemplate' не загружена в рантайме");
-		return await manager.ExecuteAsync("Delete", command);
+		var service = _manager.GetService("MailTemplate") ?? throw new SALCommandException("ModelNotLoaded", "CRUD-модель 'MailTemplate' не загружена в рантайме");
+		return await service.ExecuteAsync("Delete", command);
 	}
 
 	public PropertyConfig[] GetCommandSchema(string commandName) => CommandSchemas.Of(_config, "Delete");
@@ -86,8 +86,8 @@ public class MailTemplateConfigCommandHandler : BaseModelValidation, IRawCommand
 	public async Task<JObject> Handle(string commandName, JObject command, SALContext context)
 	{
 		ValidateCommand("Config", command);
-		var manager = _manager.GetService("MailTemplate") ?? throw new SALCommandException("ModelNotLoaded", "CRUD-модель 'MailTemplate' не загружена в рантайме");
-		return await manager.ExecuteAsync("Config", command);
+		var service = _manager.GetService("MailTemplate") ?? throw new SALCommandException("ModelNotLoaded", "CRUD-модель 'MailTemplate' не загружена в рантайме");
+		return await service.ExecuteAsync("Config", command);
 	}
 
 	public PropertyConfig[] GetCommandSchema(string commandName) => CommandSchemas.Of(_config, "Config");

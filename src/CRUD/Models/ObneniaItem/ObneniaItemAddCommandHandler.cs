@@ -26,7 +26,7 @@ namespace CRUD.Models.ObneniaItem
         public async Task<JObject> Handle(string commandName, JObject command, SALContext context)
         {
             // Fails with ModelNotLoaded when no ObneniaItem service is registered at runtime.
-            var service = _manager.GetService("ObneniaItem") ?? throw new SALCommandException($"ModelNotLoaded", "CRUD-модель 'ObneniaItem' не загружена в рантайме");
+            var service = _manager.GetService("ObneniaItem") ?? throw new SALCommandException("ModelNotLoaded", "CRUD-модель 'ObneniaItem' не загружена в рантайме");
             return await service.ExecuteAsync("Add", command);
         }
 

@@ -11,9 +11,9 @@ namespace CRUD.Models.SchedulerAttempt
 
     public class SchedulerAttemptCRUDCommandExecutor : ICRUDCommandExecutor
     {
-        private readonly ICRUDDapperSimpleRepository<JObject, SchedulerAttemptEntity, Int64> repository;
+        private readonly ICRUDDapperSimpleRepository<JObject, SchedulerAttemptEntity, long> repository;
 
-        public SchedulerAttemptCRUDCommandExecutor(ICRUDDapperSimpleRepository<JObject, SchedulerAttemptEntity, Int64> repository)
+        public SchedulerAttemptCRUDCommandExecutor(ICRUDDapperSimpleRepository<JObject, SchedulerAttemptEntity, long> repository)
         {
             this.repository = repository;
         }
@@ -42,13 +42,13 @@ namespace CRUD.Models.SchedulerAttempt
             // fields but the type default for Run_Id, Number and Started_At.
             var model = await repository.AddAsync(JObject.FromObject(new
             {
-                Run_Id = command.Value<Int64 >("Run_Id"),
-                Number = command.Value<Int32 >("Number"),
-                Process_Id = command.Value<Int64? >("Process_Id"),
-                Started_At = command.Value<DateTime >("Started_At"),
-                Finished_At = command.Value<DateTime? >("Finished_At"),
-                Status = command.Value<String >("Status"),
-                Error = command.Value<JObject >("Error"),
+                Run_Id = command.Value<long>("Run_Id"),
+                Number = command.Value<int>("Number"),
+                Process_Id = command.Value<long?>("Process_Id"),
+                Started_At = command.Value<DateTime>("Started_At"),
+                Finished_At = command.Value<DateTime?>("Finished_At"),
+                Status = command.Value<string>("Status"),
+                Error = command.Value<JObject>("Error"),
             }), command["ReturnProperties"]?.Select(x => x.Value<string>())?.ToArray());
 
             return JObject.FromObject(new { Model = model });
@@ -58,13 +58,13 @@ namespace CRUD.Models.SchedulerAttempt
         {
             var models = await repository.AddListAsync(command["Models"].Select(x => JObject.FromObject(new
             {
-                Run_Id = x.Value<Int64 >("Run_Id"),
-                Number = x.Value<Int32 >("Number"),
-                Process_Id = x.Value<Int64? >("Process_Id"),
-                Started_At = x.Value<DateTime >("Started_At"),
-                Finished_At = x.Value<DateTime? >("Finished_At"),
-                Status = x.Value<String >("Status"),
-                Error = x.Value<JObject >("Error"),
+                Run_Id = x.Value<long>("Run_Id"),
+                Number = x.Value<int>("Number"),
+                Process_Id = x.Value<long?>("Process_Id"),
+                Started_At = x.Value<DateTime>("Started_At"),
+                Finished_At = x.Value<DateTime?>("Finished_At"),
+                Status = x.Value<string>("Status"),
+                Error = x.Value<JObject>("Error"),
             })).ToArray(), command["ReturnProperties"]?.Select(x => x.Value<string>())?.ToArray());
 
             return JObject.FromObject(new { Models = models });
@@ -73,7 +73,7 @@ namespace CRUD.Models.SchedulerAttempt
         {
             // ReturnProperties narrows the returned columns; when it is absent, null is passed,
             // and that choice is left to the repository.
-            var model = await repository.GetAsync(command.Value<Int64 >("Id"), command["ReturnProperties"]?.Select(x => x.Value<string>())?.ToArray());
+            var model = await repository.GetAsync(command.Value<long>("Id"), command["ReturnProperties"]?.Select(x => x.Value<string>())?.ToArray());
 
             return JObject.FromObject(new { Model = model });
         }
@@ -82,8 +82,8 @@ namespace CRUD.Models.SchedulerAttempt
         {
             // The presence of Limit chooses between the two repository overloads; an absent or
             // null Limit calls the unbounded overload.
-            var models = command.Value<int?>("Limit") is int cnt
-                ? await repository.GetAllAsync(cnt, command["ReturnProperties"]?.Select(x => x.Value<string>())?.ToArray())
+            var models = command.Value<int?>("Limit") is int limit
+                ? await repository.GetAllAsync(limit, command["ReturnProperties"]?.Select(x => x.Value<string>())?.ToArray())
                 : await repository.GetAllAsync(command["ReturnProperties"]?.Select(x => x.Value<string>())?.ToArray());
 
             return JObject.FromObject(new { Models = models });
@@ -91,7 +91,7 @@ namespace CRUD.Models.SchedulerAttempt
 
         public async Task<JObject> GetListAsync(JObject command)
         {
-            var models = await repository.GetListAsync(command["Ids"].Select(x => x.Value<Int64 >()).ToArray()
+            var models = await repository.GetListAsync(command["Ids"].Select(x => x.Value<long>()).ToArray()
                 , command["ReturnProperties"]?.Select(x => x.Value<string>())?.ToArray());
 
             return JObject.FromObject(new { Models = models });
@@ -101,7 +101,7 @@ namespace CRUD.Models.SchedulerAttempt
             var model = command["Model"] as JObject;
             // The update key is taken from the model's own Id; the whole Model object is passed as
             // the update payload.
-            var updatedModel = await repository.UpdateAsync(model.Value<Int64 >("Id")!, model
+            var updatedModel = await repository.UpdateAsync(model.Value<long>("Id"), model
                 , command["ReturnProperties"]?.Select(x => x.Value<string>())?.ToArray());
 
             return JObject.FromObject(new { Model = updatedModel });
@@ -112,7 +112,7 @@ namespace CRUD.Models.SchedulerAttempt
             // Each element of Models must be a JObject, otherwise Cast throws. The ids array is
             // kept in the same order as the models, so position i in ids belongs to models[i].
             var models = command["Models"].Cast<JObject>().ToArray();
-            var ids = models.Select(x => x.Value<Int64 >("Id")).ToArray();
+            var ids = models.Select(x => x.Value<long>("Id")).ToArray();
             var updatedModels = await repository.UpdateListAsync(ids, models
                 , command["ReturnProperties"]?.Select(x => x.Value<string>())?.ToArray());
 
@@ -120,12 +120,12 @@ namespace CRUD.Models.SchedulerAttempt
         }
         public async Task<JObject> DeleteAsync(JObject command)
         {
-            await repository.DeleteAsync(command.Value<Int64 >("Id")!);
+            await repository.DeleteAsync(command.Value<long>("Id"));
             return new JObject();
         }
         public async Task<JObject> DeleteListAsync(JObject command)
         {
-            await repository.DeleteListAsync(command["Ids"].Select(x => x.Value<Int64 >()).ToArray());
+            await repository.DeleteListAsync(command["Ids"].Select(x => x.Value<long>()).ToArray());
             return new JObject();
         }
         public async Task<JObject> DeleteAllAsync(JObject command)

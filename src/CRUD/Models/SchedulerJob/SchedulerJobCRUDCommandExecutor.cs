@@ -48,7 +48,7 @@ namespace CRUD.Models.SchedulerJob
         // When ReturnProperties is absent, the null-conditional leaves the array null and the
         // repository gets no projection. Each element is cast to string, so a non-string element
         // fails the cast.
-        string[]? returnProperties = (command["ReturnProperties"])
+        string[]? returnProperties = command["ReturnProperties"]
             ?.Select(x => (string)x!)
             .ToArray();
         return JObject.FromObject(new { Model = await repository.AddAsync(JObject.FromObject(new
@@ -79,7 +79,7 @@ namespace CRUD.Models.SchedulerJob
         /// </summary>
         public async Task<JObject> AddListAsync(JObject command)
         {
-        string[]? returnProperties = (command["ReturnProperties"])
+        string[]? returnProperties = command["ReturnProperties"]
             ?.Select(x => (string)x!)
             .ToArray();
         return JObject.FromObject(new { Models = await repository.AddListAsync(((JArray)command["Models"]!).Select(x => JObject.FromObject(new
@@ -106,7 +106,7 @@ namespace CRUD.Models.SchedulerJob
 
         public async Task<JObject> GetAsync(JObject command)
         {
-        string[]? returnProperties = (command["ReturnProperties"])
+        string[]? returnProperties = command["ReturnProperties"]
             ?.Select(x => (string)x!)
             .ToArray();
         return JObject.FromObject(new { Model = await repository.GetAsync(
@@ -116,7 +116,7 @@ namespace CRUD.Models.SchedulerJob
 
         public async Task<JObject> GetAllAsync(JObject command)
         {
-        string[]? returnProperties = (command["ReturnProperties"])
+        string[]? returnProperties = command["ReturnProperties"]
             ?.Select(x => (string)x!)
             .ToArray();
         // A Limit key that is missing or null selects the unlimited overload. A Limit of 0 is
@@ -130,19 +130,19 @@ namespace CRUD.Models.SchedulerJob
 
         public async Task<JObject> GetListAsync(JObject command)
         {
-        string[]? returnProperties = (command["ReturnProperties"])
+        string[]? returnProperties = command["ReturnProperties"]
             ?.Select(x => (string)x!)
             .ToArray();
         // Ids must be a JSON array, and each element is cast to long, so a null or non-numeric
         // element throws.
         return JObject.FromObject(new { Models = await repository.GetListAsync(
-            ((JArray)command["Ids"]!).Select(x => (long)x!).ToArray()!,
+            ((JArray)command["Ids"]!).Select(x => (long)x!).ToArray(),
             returnProperties) });
         }
 
         public async Task<JObject> UpdateAsync(JObject command)
         {
-        string[]? returnProperties = (command["ReturnProperties"])
+        string[]? returnProperties = command["ReturnProperties"]
             ?.Select(x => (string)x!)
             .ToArray();
         // Model must be an object carrying its own Id. The whole object, Id included, is passed as
@@ -156,7 +156,7 @@ namespace CRUD.Models.SchedulerJob
 
         public async Task<JObject> UpdateListAsync(JObject command)
         {
-        string[]? returnProperties = (command["ReturnProperties"])
+        string[]? returnProperties = command["ReturnProperties"]
             ?.Select(x => (string)x!)
             .ToArray();
         // Ids are taken from the models in the same order, so ids[i] belongs to models[i]. An
@@ -185,7 +185,7 @@ namespace CRUD.Models.SchedulerJob
 
         public async Task<JObject> DeleteListAsync(JObject command)
         {
-        await repository.DeleteListAsync(((JArray)command["Ids"]!).Select(x => (long)x!).ToArray()!);
+        await repository.DeleteListAsync(((JArray)command["Ids"]!).Select(x => (long)x!).ToArray());
         return new JObject();
         }
 
@@ -198,7 +198,7 @@ namespace CRUD.Models.SchedulerJob
 
         public async Task<JObject> QueryFilterAsync(JObject command)
         {
-        string[]? returnProperties = (command["ReturnProperties"])
+        string[]? returnProperties = command["ReturnProperties"]
             ?.Select(x => (string)x!)
             .ToArray();
         // A Filter that is missing or JSON null becomes an empty ConditionGroup. Paging defaults
@@ -220,7 +220,7 @@ namespace CRUD.Models.SchedulerJob
 
         public async Task<JObject> QueryFilterFirstAsync(JObject command)
         {
-        string[]? returnProperties = (command["ReturnProperties"])
+        string[]? returnProperties = command["ReturnProperties"]
             ?.Select(x => (string)x!)
             .ToArray();
         return JObject.FromObject(new { Model = await repository.QueryFilterFirstAsync(
@@ -238,7 +238,7 @@ namespace CRUD.Models.SchedulerJob
 
         public async Task<JObject> QueryFilterSingleAsync(JObject command)
         {
-        string[]? returnProperties = (command["ReturnProperties"])
+        string[]? returnProperties = command["ReturnProperties"]
             ?.Select(x => (string)x!)
             .ToArray();
         // This call takes no OrderBy, so an OrderBy in the command is ignored.
@@ -253,7 +253,7 @@ namespace CRUD.Models.SchedulerJob
 
         public async Task<JObject> QuerySqlAsync(JObject command)
         {
-        string[]? returnProperties = (command["ReturnProperties"])
+        string[]? returnProperties = command["ReturnProperties"]
             ?.Select(x => (string)x!)
             .ToArray();
         return JObject.FromObject(new { Models = await repository.QuerySqlAsync(

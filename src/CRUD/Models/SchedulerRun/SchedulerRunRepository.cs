@@ -116,7 +116,7 @@ public class SchedulerRunRepository : BaseCRUDDapperSimpleRepository<SchedulerRu
         foreach (var entity in entities)
         {
             // Duplicate Ids in models resolve to the first match; later duplicates are ignored.
-            var model = models.FirstOrDefault(x => x.Value<long>("Id") == (long)entity.Id);
+            var model = models.FirstOrDefault(x => x.Value<long>("Id") == entity.Id);
             UpdateEntity(model!, entity);
         }
 
