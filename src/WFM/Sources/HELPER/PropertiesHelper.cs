@@ -45,10 +45,10 @@ namespace WFM.Sources.HELPER
 
                 sb.Append($"\n{indent}{name} = ");
 
-                if(item["Properties"] != null && item["Properties"] is JArray assignSchema)
+                if(item["Properties"] != null && item["Properties"] is JArray nestedSchema)
                 {
                     sb.Append("new {");
-                    WriteObjectStructureBody(sb, assignSchema, indentLevel + 1);
+                    WriteObjectStructureBody(sb, nestedSchema, indentLevel + 1);
                     sb.Append($"\n{indent}}}");
                 }
                 else

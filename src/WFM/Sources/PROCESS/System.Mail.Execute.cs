@@ -66,8 +66,8 @@ namespace WFM.Sources.PROCESS
                 // Settings are rebuilt from scratch. If a name appears twice, the later value
                 // wins.
                 Context.Settings = new JObject();
-                foreach (var i in (JArray)Result["Models"]) {
-                    Context.Settings[(string)i["Name"]] = (string)i["Value"];
+                foreach (var setting in (JArray)Result["Models"]) {
+                    Context.Settings[(string)setting["Name"]] = (string)setting["Value"];
                 }
                 
                 return Send;

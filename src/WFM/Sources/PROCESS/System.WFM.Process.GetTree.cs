@@ -159,9 +159,7 @@ namespace WFM.Sources.PROCESS
                 // permission counts only if its id equals the dotted process name exactly.
                 var prmSet = Context.PermissionList.Select(x => x.Value<string>("StrId")).ToHashSet();
 
-                var processModels = Context.ProcessModels;
-
-                foreach (var process in processModels)
+                foreach (var process in Context.ProcessModels)
                 {
                     // Each flag is overwritten on every run, so it reflects only the lists fetched
                     // in this execution.
@@ -169,10 +167,6 @@ namespace WFM.Sources.PROCESS
                     process.Back = bphSet.Contains(process.Name);
                     process.Permission = prmSet.Contains(process.Name);
                 }
-
-                // The loop mutates the ProcessModel objects in place. This assignment keeps the
-                // same array.
-                Context.ProcessModels = processModels;
 
                 return CreateProcessTree;
             };
@@ -202,7 +196,7 @@ namespace WFM.Sources.PROCESS
                 foreach (var process in models.OrderBy(x => x.Name.Contains('.') ? x.Name.Split(".").TakeLast(1).First() : x.Name))
                 {
                     var parts = process.Name.Split('.');
-                    var currentTate = rootCatalogs;
+                    var currentLevel = rootCatalogs;
 
                     // A name without a dot has no catalog path. It goes to the "Others" bucket,
                     // and its whole name is the action.
@@ -224,12 +218,12 @@ namespace WFM.Sources.PROCESS
                             var partName = parts[i];
                             // Catalog names are matched only among siblings at the current level,
                             // so equal names under different parents stay separate catalogs.
-                            var catalog = currentTate.FirstOrDefault(c => c.Name == partName);
+                            var catalog = currentLevel.FirstOrDefault(c => c.Name == partName);
 
                             if (catalog == null)
                             {
                                 catalog = new Catalog { Name = partName };
-                                currentTate.Add(catalog);
+                                currentLevel.Add(catalog);
                             }
 
                             // Only the deepest catalog holds the process. Intermediate catalogs
@@ -240,7 +234,7 @@ namespace WFM.Sources.PROCESS
                                 catalog.Contents.Add(process);
                             }
 
-                            currentTate = catalog.Catalogs;
+                            currentLevel = catalog.Catalogs;
                         }
                     }
                 }
@@ -274,11 +268,8 @@ namespace WFM.Sources.PROCESS
                     x => x,
                     action =>
                     {
-                        // The checks run in order and the first matching prefix wins. A name
-                        // matching only by a longer prefix still takes the earlier, shorter one:
-                        // "Status..." matches "Start"? No. But "Restart..." is caught by "Restart"
-                        // only because nothing earlier matches. Any new prefix must be placed
-                        // before a shorter one it extends.
+                        // The checks run in order and the first matching prefix wins, so a new
+                        // prefix must be placed before any shorter one it extends.
                         if (action.StartsWith("Get"))
                         {
                             return "#2196f3";

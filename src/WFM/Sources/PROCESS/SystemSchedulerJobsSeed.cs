@@ -140,11 +140,11 @@ namespace WFM.Sources.PROCESS
 				{
 					// Only the items returned for this group and name (at most 50) are searched
 					// for an exact name match. No match means the job is created.
-					JToken? j = ((JArray)Result["Items"]!).FirstOrDefault(j => (String)j["Name"]! == (String)Context.Current["Name"]!);
-					if (j is null) return JobCreate;
+					JToken? found = ((JArray)Result["Items"]!).FirstOrDefault(item => (String)item["Name"]! == (String)Context.Current["Name"]!);
+					if (found is null) return JobCreate;
 					// Without Overwrite an existing job is left as is and counted as skipped.
 					if (InitObject.Overwrite is false) { Context.Skipped++; return JobNext; }
-					Context.CurrentId = (Int64)j["JobId"]!;
+					Context.CurrentId = (Int64)found["JobId"]!;
 					return JobUpdate;
 				}
 			};

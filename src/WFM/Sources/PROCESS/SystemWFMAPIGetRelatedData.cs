@@ -95,7 +95,7 @@ namespace WFM.Sources.PROCESS
 						Operator = "$in",
 						Value = new
 						{
-							Field = new JArray(((JArray)Context.PermissionRoles).Select(j => j["RoleName"])),
+							Field = new JArray(Context.PermissionRoles.Select(j => j["RoleName"])),
 							Source = "${.$Root.ids}"
 						}
 					}
@@ -120,7 +120,7 @@ namespace WFM.Sources.PROCESS
 						Operator = "$in",
 						Value = new
 						{
-							Field = new JArray(((JArray)Context.ResultDTO).Select(j => j["Catalog"])),
+							Field = new JArray(Context.ResultDTO.Select(j => j["Catalog"])),
 							Source = "${.$Root.ids}"
 						}
 					}
@@ -128,12 +128,12 @@ namespace WFM.Sources.PROCESS
 				GetNextStage = () => 
 				{
 					Context.Catalogs = (JArray)Result["Items"]!;
-					return JobsNext;
+					return PrepareData;
 				}
 			};
 		}
 
-		public TransformDefinition JobsNext()
+		public TransformDefinition PrepareData()
 		{
 			return new TransformDefinition("Подготовка данных")
 			{

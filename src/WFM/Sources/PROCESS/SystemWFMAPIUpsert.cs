@@ -425,7 +425,7 @@ namespace WFM.Sources.PROCESS
                         Category = "ROLE",
                         Name = Context.CurrentRole
                     },
-                    Data = (JObject)Context.RoleFile
+                    Data = Context.RoleFile
                 },
                 GetNextStage = () =>
                 {
