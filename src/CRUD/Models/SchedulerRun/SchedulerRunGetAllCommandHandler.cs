@@ -29,7 +29,7 @@ public class SchedulerRunGetAllCommandHandler : BaseModelValidation,
 		// reference.
 		return await (_manager.GetService("SchedulerRun") ??
 				throw new SALCommandException("ModelNotLoaded",
-					$"CRUD-модель 'SchedulerRun' не загружена в рантайме"))
+					"CRUD-модель 'SchedulerRun' не загружена в рантайме"))
 			.ExecuteAsync("GetAll", command);
 	}
 	public PropertyConfig[]? GetCommandSchema(

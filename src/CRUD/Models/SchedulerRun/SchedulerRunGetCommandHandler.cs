@@ -29,7 +29,7 @@ public class SchedulerRunGetCommandHandler : BaseModelValidation,
 		// reference.
 		return await (_manager.GetService("SchedulerRun") ??
 				throw new SALCommandException("ModelNotLoaded",
-					$"CRUD-модель 'SchedulerRun' не загружена в рантайме"))
+					"CRUD-модель 'SchedulerRun' не загружена в рантайме"))
 			.ExecuteAsync("Get", command);
 	}
 	public PropertyConfig[]? GetCommandSchema(

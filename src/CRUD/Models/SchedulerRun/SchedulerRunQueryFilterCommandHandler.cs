@@ -30,7 +30,7 @@ public class SchedulerRunQueryFilterCommandHandler : BaseModelValidation,
 		// reference.
 		return await (_manager.GetService("SchedulerRun") ??
 				throw new SALCommandException("ModelNotLoaded",
-					$"CRUD-модель 'SchedulerRun' не загружена в рантайме"))
+					"CRUD-модель 'SchedulerRun' не загружена в рантайме"))
 			.ExecuteAsync("QueryFilter", command);
 	}
 	public PropertyConfig[]? GetCommandSchema(

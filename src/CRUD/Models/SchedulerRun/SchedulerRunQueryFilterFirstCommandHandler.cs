@@ -30,7 +30,7 @@ public class SchedulerRunQueryFilterFirstCommandHandler : BaseModelValidation,
 		// reference.
 		return await (_manager.GetService("SchedulerRun") ??
 				throw new SALCommandException("ModelNotLoaded",
-					$"CRUD-модель 'SchedulerRun' не загружена в рантайме"))
+					"CRUD-модель 'SchedulerRun' не загружена в рантайме"))
 			.ExecuteAsync("QueryFilterFirst", command);
 	}
 	public PropertyConfig[]? GetCommandSchema(
